@@ -48,13 +48,6 @@ namespace DalroBex
                 //构造器参数包含索引所存储的文件夹、分析器以及是否新建索引。
                 // 参数create：true为新建索引（覆盖目录），false为在已有索引上追加
                 bool create = !IndexReader.IndexExists(indexDirectory);
-                IndexWriter writer = new IndexWriter(indexDirectory, new ChineseAnalyzer(), create);
-                writer.SetUseCompoundFile(true);                   // to increase speed
-                writer.SetMaxFieldLength(Int32.MaxValue);          // to fit all the data to the dir
-                writer.SetMergeFactor(1000);
-                writer.SetMaxMergeDocs(Int32.MaxValue);
-                writer.SetMaxBufferedDocs(1000);                   // to increase indexing speed
-
                 if (!create)
                 {
                     #region 删除重复的Index
@@ -79,6 +72,13 @@ namespace DalroBex
 
                     #endregion
                 }
+
+                IndexWriter writer = new IndexWriter(indexDirectory, new ChineseAnalyzer(), create);
+                writer.SetUseCompoundFile(true);                   // to increase speed
+                writer.SetMaxFieldLength(Int32.MaxValue);          // to fit all the data to the dir
+                writer.SetMergeFactor(1000);
+                writer.SetMaxMergeDocs(Int32.MaxValue);
+                writer.SetMaxBufferedDocs(1000);                   // to increase indexing speed
 
                 #region 操作数据关联索引
 
@@ -228,7 +228,7 @@ namespace DalroBex
 
                         if (FieldName[i].ToLower() == FieldNameDel.ToLower())
                         {
-                            DelIndex(FieldNameDel, dr[FieldName[i]].ToString());
+                            im.DeleteDocuments(new Term(FieldNameDel, dr[FieldName[i]].ToString()));
                         }
                     }
 
@@ -383,7 +383,7 @@ namespace DalroBex
 
                     #region 工作线程之创建要索引的文件夹索引
                     AsyncIndexDirectoryCaller iadc = new AsyncIndexDirectoryCaller(this.IndexSearchDirectory);
-                    IAsyncResult iar = iadc.BeginInvoke(writer, new FileInfo(SearchDirectory), FieldName, FieldStoreType, FieldIndexType, FileNameFieldName, FileContentFieldName, FileNameForID, new AsyncCallback(this.searchCallback), writer);
+                    IAsyncResult iar = System.Threading.Tasks.Task.Factory.StartNew(w => iadc((IndexWriter)w, new FileInfo(SearchDirectory), FieldName, FieldStoreType, FieldIndexType, FileNameFieldName, FileContentFieldName, FileNameForID), writer).ContinueWith(this.searchCallback);
                     #endregion
 
                     return 1;
@@ -449,13 +449,6 @@ namespace DalroBex
                 //构造器参数包含索引所存储的文件夹、分析器以及是否新建索引。
                 // 参数create：true为新建索引（覆盖目录），false为在已有索引上追加
                 bool create = !IndexReader.IndexExists(indexDirectory2);
-                IndexWriter writer = new IndexWriter(indexDirectory2, new ChineseAnalyzer(), create);
-                writer.SetUseCompoundFile(true);                   // to increase speed
-                writer.SetMaxFieldLength(Int32.MaxValue);          // to fit all the data to the dir
-                writer.SetMergeFactor(1000);
-                writer.SetMaxMergeDocs(Int32.MaxValue);
-                writer.SetMaxBufferedDocs(1000);                   // to increase indexing speed
-
                 if (!create)
                 {
                     #region 删除重复的Index
@@ -480,6 +473,13 @@ namespace DalroBex
 
                     #endregion
                 }
+
+                IndexWriter writer = new IndexWriter(indexDirectory2, new ChineseAnalyzer(), create);
+                writer.SetUseCompoundFile(true);                   // to increase speed
+                writer.SetMaxFieldLength(Int32.MaxValue);          // to fit all the data to the dir
+                writer.SetMergeFactor(1000);
+                writer.SetMaxMergeDocs(Int32.MaxValue);
+                writer.SetMaxBufferedDocs(1000);                   // to increase indexing speed
 
                 #region 建立文件夹索引
 
