@@ -272,16 +272,26 @@ namespace Lucene.Net.Search
     public class Searcher
     {
         internal L48::Lucene.Net.Search.IndexSearcher inner;
+        internal IndexReader reader; // 由路径打开的读取器归搜索器所有，同 2.x
 
         public Hits Search(Query query, Sort sort)
         {
             return new Hits(inner, inner.Search(query.inner, Math.Max(1, inner.IndexReader.MaxDoc), sort.inner).ScoreDocs);
         }
+
+        public void Close()
+        {
+            reader?.Close();
+        }
     }
 
     public class IndexSearcher : Searcher
     {
-        public IndexSearcher(string path) : this(IndexReader.Open(path)) { }
+        public IndexSearcher(string path)
+        {
+            reader = IndexReader.Open(path);
+            inner = new L48::Lucene.Net.Search.IndexSearcher(reader.inner);
+        }
 
         public IndexSearcher(IndexReader r)
         {

@@ -74,6 +74,12 @@ public class LuceneDotNetTests : IDisposable
         return lucene.CreateIndexFolder2(Path.Combine(root, "docs"), Fields, Stores, Indexes, "title", "content", "id");
     }
 
+    // files below root that this process holds open
+    private string[] OpenFiles()
+    {
+        return new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Select(f => f.LinkTarget).Where(t => t != null && t.StartsWith(root)).ToArray();
+    }
+
     private static void Save(IWorkbook workbook, string path)
     {
         ISheet sheet = workbook.CreateSheet("data");
@@ -102,6 +108,9 @@ public class LuceneDotNetTests : IDisposable
         DataTable table = Rows("1", "苹果", "红色的水果", "2", "香蕉", "黄色的水果");
 
         Assert.Equal(1, lucene.CreateIndex(table, Fields, Stores, Indexes));
+        DataTable noContent = Rows("3", "梨", "水果");
+        noContent.Columns.Remove("content");
+        Assert.Equal(-2, lucene.CreateIndex(noContent, Fields, Stores, Indexes));
         Assert.Equal(1, lucene.CreateIndex(table, Fields, Stores, Indexes));
 
         Assert.Equal(new[] { "2", "1" }, Ids(Search("水果")));
@@ -123,6 +132,7 @@ public class LuceneDotNetTests : IDisposable
         lucene.CreateIndex(Rows("2", "一", "<b>全文搜索</b>引擎", "10", "二", "搜索" + new string('长', 300), "9", "三", "搜索", "8", "四", "索搜"), Fields, Stores, Indexes);
 
         DataTable found = Search("搜索");
+        Assert.Empty(OpenFiles());
 
         Assert.Equal(new[] { "9", "2", "10" }, Ids(found));
         Assert.Equal("全文<span style='color:red;'>搜</span><span style='color:red;'>索</span>引擎", found.Rows[1]["content"]);
@@ -159,6 +169,9 @@ public class LuceneDotNetTests : IDisposable
     public void UpdateIndex_ReplacesEachRowsDocument()
     {
         lucene.CreateIndex(Rows("1", "a", "水果 苹果", "2", "b", "水果 香蕉"), Fields, Stores, Indexes);
+        DataTable noContent = Rows("1", "a", "水果 西瓜");
+        noContent.Columns.Remove("content");
+        Assert.False(lucene.UpdateIndex(noContent, Fields, Stores, Indexes, "id"));
 
         Assert.True(lucene.UpdateIndex(Rows("1", "a", "水果 西瓜"), Fields, Stores, Indexes, "id"));
 
@@ -178,6 +191,10 @@ public class LuceneDotNetTests : IDisposable
         Save(new XSSFWorkbook(), xlsx);
         File("e.pdf", "echo");
 
+        using (System.IO.File.Open(txt, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+            Assert.Equal(-2, IndexFolder());
+        }
         Assert.Equal(1, IndexFolder());
         Assert.Equal(1, IndexFolder());
 
@@ -243,6 +260,7 @@ public class LuceneDotNetTests : IDisposable
 
         lucene.CreateIndex(Rows("row", "alpha", "table"), Fields, Stores, Indexes);
         Assert.Equal(new[] { "row", a }, Ids(SearchBoth("alpha")));
+        Assert.Empty(OpenFiles());
     }
 
     [Fact]

@@ -42,6 +42,7 @@ namespace DalroBex
         public int CreateIndex(DataTable dTable, string[] FieldName, string[] FieldStoreType, string[] FieldIndexType)
         {
             string[] FieldValue = new string[FieldName.Length];
+            IndexWriter writer = null;
             try
             {
                 // 建立一个索引写入器。
@@ -73,7 +74,7 @@ namespace DalroBex
                     #endregion
                 }
 
-                IndexWriter writer = new IndexWriter(indexDirectory, new ChineseAnalyzer(), create);
+                writer = new IndexWriter(indexDirectory, new ChineseAnalyzer(), create);
                 writer.SetUseCompoundFile(true);                   // to increase speed
                 writer.SetMaxFieldLength(Int32.MaxValue);          // to fit all the data to the dir
                 writer.SetMergeFactor(1000);
@@ -104,6 +105,8 @@ namespace DalroBex
             }
             catch (Exception)
             {
+                if (writer != null)
+                    writer.Close();        //关闭写操作，释放索引锁
                 return -2;
             }
         }
@@ -216,9 +219,10 @@ namespace DalroBex
         public bool UpdateIndex(DataTable dTable, string[] FieldName, string[] FieldStoreType, string[] FieldIndexType, string FieldNameDel)
         {
             string[] FieldValue = new string[FieldName.Length];
+            IndexModifier im = null;
             try
             {
-                IndexModifier im = new IndexModifier(indexDirectory, new ChineseAnalyzer(), false);
+                im = new IndexModifier(indexDirectory, new ChineseAnalyzer(), false);
 
                 foreach (DataRow dr in dTable.Rows)
                 {
@@ -243,6 +247,8 @@ namespace DalroBex
             }
             catch (Exception)
             {
+                if (im != null)
+                    im.Close();            //关闭写操作，释放索引锁
                 return false;
             }
         }
@@ -260,7 +266,8 @@ namespace DalroBex
             }
 
             Query query;
-            Hits hits = seacher(keyword, SearchFieldName, SortFieldName, out query);
+            Searcher searcher;
+            Hits hits = seacher(keyword, SearchFieldName, SortFieldName, out query, out searcher);
 
             if (hits != null)			                   //判断检索是否返回的结果为空，null则代表无结果
             {
@@ -319,6 +326,9 @@ namespace DalroBex
                 }
             }
 
+            if (searcher != null)
+                searcher.Close();          //关闭搜索器
+
             return dt;
         }
         /// <summary>
@@ -326,16 +336,18 @@ namespace DalroBex
         /// </summary>
         /// <param name="keyword">查询关键词</param>
         /// <param name="query">返回Query</param>
+        /// <param name="searcher">返回Searcher，读完Hits后关闭</param>
         /// <returns>返回Hits</returns>
-        public Hits seacher(string keyword, string[] SearchFieldName, string SortFieldName, out Query query)
+        public Hits seacher(string keyword, string[] SearchFieldName, string SortFieldName, out Query query, out Searcher searcher)
         {
             Hits hits = null;
+            searcher = null;
 
             try
             {
                 if (IndexReader.IndexExists(indexDirectory))
                 {
-                    Searcher searcher = new IndexSearcher(indexDirectory);
+                    searcher = new IndexSearcher(indexDirectory);
 
                     QueryParser queryParser = new MultiFieldQueryParser(SearchFieldName, new ChineseAnalyzer());
 
@@ -442,6 +454,7 @@ namespace DalroBex
         public int CreateIndexFolder2(string SearchDirectory, string[] FieldName, string[] FieldStoreType, string[] FieldIndexType, string FileNameFieldName, string FileContentFieldName, string FileNameForID)
         {
             string[] FieldValue = new string[FieldName.Length];
+            IndexWriter writer = null;
 
             try
             {
@@ -474,7 +487,7 @@ namespace DalroBex
                     #endregion
                 }
 
-                IndexWriter writer = new IndexWriter(indexDirectory2, new ChineseAnalyzer(), create);
+                writer = new IndexWriter(indexDirectory2, new ChineseAnalyzer(), create);
                 writer.SetUseCompoundFile(true);                   // to increase speed
                 writer.SetMaxFieldLength(Int32.MaxValue);          // to fit all the data to the dir
                 writer.SetMergeFactor(1000);
@@ -495,6 +508,8 @@ namespace DalroBex
             }
             catch (Exception)
             {
+                if (writer != null)
+                    writer.Close();        //关闭写操作，释放索引锁
                 return -2;
             }
         }
@@ -623,6 +638,8 @@ namespace DalroBex
         public bool UpdateIndexFile(FileInfo file, string[] FieldName, string[] FieldStoreType, string[] FieldIndexType, string FieldNameDel, string FileNameFieldName, string FileContentFieldName, string FileNameForID)
         {
             string[] FieldValue = new string[FieldName.Length];
+            IndexReader reader = null;
+            IndexModifier im = null;
             try
             {
                 if (file.Extension.ToLower() == ".txt" || file.Extension.ToLower() == ".htm" || file.Extension.ToLower() == ".html" || file.Extension.ToLower() == ".doc" || file.Extension.ToLower() == ".docx" || file.Extension.ToLower() == ".xls" || file.Extension.ToLower() == ".xlsx")
@@ -666,7 +683,7 @@ namespace DalroBex
                     //=============================先删================================
 
                     Lucene.Net.Store.Directory directory = FSDirectory.GetDirectory(indexDirectory2, false);
-                    IndexReader reader = IndexReader.Open(directory);
+                    reader = IndexReader.Open(directory);
 
                     Term term = new Term(FieldNameDel, file.FullName);
                     int count = reader.DeleteDocuments(term);
@@ -675,7 +692,7 @@ namespace DalroBex
                     //=============================再插================================
 
                     //增加索引  
-                    IndexModifier im = new IndexModifier(indexDirectory2, new ChineseAnalyzer(), false);
+                    im = new IndexModifier(indexDirectory2, new ChineseAnalyzer(), false);
                     Document doc = GetDocument(FieldName, FieldValue, FieldStoreType, FieldIndexType);
                     im.AddDocument(doc);
 
@@ -687,8 +704,12 @@ namespace DalroBex
 
                 return false;
             }
-            catch (FileNotFoundException)
+            catch (Exception)
             {
+                if (reader != null)
+                    reader.Close();
+                if (im != null)
+                    im.Close();            //关闭读写操作，释放索引锁
                 return false;
             }
         }
@@ -706,7 +727,8 @@ namespace DalroBex
             }
 
             Query query;
-            Hits hits = seacherMulti(keyword, SearchFieldName, SortFieldName, out query);
+            MultiReader multiReader;
+            Hits hits = seacherMulti(keyword, SearchFieldName, SortFieldName, out query, out multiReader);
 
             if (hits != null)			                   //判断检索是否返回的结果为空，null则代表无结果
             {
@@ -765,6 +787,9 @@ namespace DalroBex
                 }
             }
 
+            if (multiReader != null)
+                multiReader.Close();       //关闭索引读取器
+
             return dt;
         }
 
@@ -773,10 +798,12 @@ namespace DalroBex
         /// </summary>
         /// <param name="keyword">查询关键词</param>
         /// <param name="query">返回Query</param>
+        /// <param name="multiReader">返回MultiReader，读完Hits后关闭</param>
         /// <returns>返回Hits</returns>
-        public Hits seacherMulti(string keyword, string[] SearchFieldName, string SortFieldName, out Query query)
+        public Hits seacherMulti(string keyword, string[] SearchFieldName, string SortFieldName, out Query query, out MultiReader multiReader)
         {
             Hits hits = null;
+            multiReader = null;
 
             try
             {
@@ -808,7 +835,7 @@ namespace DalroBex
 
                 if (indexCreated)
                 {
-                    MultiReader multiReader = new MultiReader(readers);
+                    multiReader = new MultiReader(readers);
                     Searcher searcher = new IndexSearcher(multiReader);
 
                     QueryParser queryParser = new MultiFieldQueryParser(SearchFieldName, new ChineseAnalyzer());
