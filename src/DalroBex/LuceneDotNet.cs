@@ -58,9 +58,7 @@ namespace DalroBex
                         Lucene.Net.Store.Directory directory = FSDirectory.GetDirectory(indexDirectory, false);
                         IndexReader reader = IndexReader.Open(directory);
 
-                        int numDocs = reader.MaxDoc();
-
-                        for (int i = 0; i < (int)reader.MaxDoc(); i++)
+                        for (int i = 0; i < reader.MaxDoc(); i++)
                         {
                             reader.DeleteDocument(i);
                         }
@@ -116,8 +114,7 @@ namespace DalroBex
         public Document GetDocument(string[] FieldName, string[] FieldValue, string[] FieldStoreType, string[] FieldIndexType)
         {
             Document doc = new Document();
-            int LengthTemp = 0;
-            LengthTemp = FieldName.Length;
+            int LengthTemp = FieldName.Length;
             if (LengthTemp > FieldValue.Length)
             {
                 LengthTemp = FieldValue.Length;
@@ -375,8 +372,6 @@ namespace DalroBex
         /// </summary>
         public int CreateIndexFolder(string SearchDirectory, string[] FieldName, string[] FieldStoreType, string[] FieldIndexType, string FileNameFieldName, string FileContentFieldName, string FileNameForID)
         {
-            string[] FieldValue = new string[FieldName.Length];
-
             try
             {
                 // 建立一个索引写入器。
@@ -395,7 +390,7 @@ namespace DalroBex
 
                     #region 工作线程之创建要索引的文件夹索引
                     AsyncIndexDirectoryCaller iadc = new AsyncIndexDirectoryCaller(this.IndexSearchDirectory);
-                    IAsyncResult iar = System.Threading.Tasks.Task.Factory.StartNew(w => iadc((IndexWriter)w, new FileInfo(SearchDirectory), FieldName, FieldStoreType, FieldIndexType, FileNameFieldName, FileContentFieldName, FileNameForID), writer).ContinueWith(this.searchCallback);
+                    System.Threading.Tasks.Task.Factory.StartNew(w => iadc((IndexWriter)w, new FileInfo(SearchDirectory), FieldName, FieldStoreType, FieldIndexType, FileNameFieldName, FileContentFieldName, FileNameForID), writer).ContinueWith(this.searchCallback);
                     #endregion
 
                     return 1;
@@ -453,7 +448,6 @@ namespace DalroBex
         /// </summary>
         public int CreateIndexFolder2(string SearchDirectory, string[] FieldName, string[] FieldStoreType, string[] FieldIndexType, string FileNameFieldName, string FileContentFieldName, string FileNameForID)
         {
-            string[] FieldValue = new string[FieldName.Length];
             IndexWriter writer = null;
 
             try
@@ -470,8 +464,6 @@ namespace DalroBex
                     {
                         Lucene.Net.Store.Directory directory = FSDirectory.GetDirectory(indexDirectory2, false);
                         IndexReader reader = IndexReader.Open(directory);
-
-                        int numDocs = reader.MaxDoc();
 
                         for (int i = 0; i < reader.MaxDoc(); i++)
                         {
@@ -624,7 +616,7 @@ namespace DalroBex
                 IndexReader reader = IndexReader.Open(directory);
 
                 Term term = new Term(FieldName, file.FullName);
-                int count = reader.DeleteDocuments(term);
+                reader.DeleteDocuments(term);
                 reader.Close();
             }
             catch
@@ -686,7 +678,7 @@ namespace DalroBex
                     reader = IndexReader.Open(directory);
 
                     Term term = new Term(FieldNameDel, file.FullName);
-                    int count = reader.DeleteDocuments(term);
+                    reader.DeleteDocuments(term);
                     reader.Close();
 
                     //=============================再插================================
@@ -957,8 +949,7 @@ namespace DalroBex
             string strCon = "";
             string strContent = "";
 
-            string ExtensionName = "";
-            ExtensionName = System.IO.Path.GetExtension(paraFilePath).ToUpper();
+            string ExtensionName = System.IO.Path.GetExtension(paraFilePath).ToUpper();
             if (ExtensionName != ".XLSX")
             {
                 strCon = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + paraFilePath + ";Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
@@ -968,8 +959,6 @@ namespace DalroBex
                 strCon = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + paraFilePath + ";Extended Properties='Excel 12.0;HDR=NO;IMEX=1';";
             }
 
-
-            strContent = "";
             myConnection.ConnectionString = strCon;
 
             try
@@ -1018,8 +1007,7 @@ namespace DalroBex
             Workbook workbook = null;
             try
             {
-                string ExtensionName = "";
-                ExtensionName = System.IO.Path.GetExtension(paraFilePath).ToUpper();
+                string ExtensionName = System.IO.Path.GetExtension(paraFilePath).ToUpper();
                 if (ExtensionName != ".XLSX")
                 {
                     try
@@ -1036,9 +1024,8 @@ namespace DalroBex
                     workbook = new Workbook(paraFilePath);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strError = ex.Message.ToString();
                 return strContent;
             }
 
