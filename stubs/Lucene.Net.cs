@@ -42,12 +42,6 @@ namespace Lucene.Net.Analysis
     }
 }
 
-namespace Lucene.Net.Analysis.Standard
-{
-    // LuceneDotNet.cs names this namespace in a using directive and calls none of its types.
-    internal static class Namespace { }
-}
-
 namespace Lucene.Net.Analysis.Cn
 {
     public class ChineseAnalyzer : Analysis.Analyzer

@@ -7,9 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using Lucene.Net.Analysis;
-using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Analysis.Cn;
-using Analysis = Lucene.Net.Analysis.Cn;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.Search;
