@@ -875,7 +875,7 @@ namespace DalroBex
         /// </summary>
         public string wordParse(string paraFilePath)
         {
-            object filepath = Missing.Value;
+            object missing = Missing.Value;
             object paraFileNewPath = paraFilePath;
             object readOnly = false;
             object isVisible = true;
@@ -888,21 +888,21 @@ namespace DalroBex
             // 打开方式
             doc = application.Documents.Open(
                 ref paraFileNewPath,
-                ref filepath,
+                ref missing,
                 ref readOnly,
-                ref filepath,
-                ref filepath,
-                ref filepath,
-                ref filepath,
-                ref filepath,
-                ref filepath,
-                ref filepath,
-                ref filepath,
+                ref missing,
+                ref missing,
+                ref missing,
+                ref missing,
+                ref missing,
+                ref missing,
+                ref missing,
+                ref missing,
                 ref isVisible,
-                ref filepath,
-                ref filepath,
-                ref filepath,
-                ref filepath);
+                ref missing,
+                ref missing,
+                ref missing,
+                ref missing);
 
             doc.Activate();
 
@@ -911,9 +911,9 @@ namespace DalroBex
             string strContent = doc.Content.Text;
 
             // 关闭文件，促使Word释放该资源
-            doc.Close(ref filepath, ref filepath, ref filepath);
+            doc.Close(ref missing, ref missing, ref missing);
 
-            application.Quit(ref filepath, ref filepath, ref filepath);
+            application.Quit(ref missing, ref missing, ref missing);
 
             return strContent;
         }
